@@ -241,8 +241,11 @@ namespace solbeNo
                     ((Word._Document)doc).Close(ref SaveChanges, ref missing, ref missing);
                     ((Word._Application)word).Quit(ref SaveChanges, ref missing, ref missing);
 
-                    Marshal.ReleaseComObject(doc);
-                    Marshal.ReleaseComObject(word);
+                    if (Marshal.IsComObject(word))
+                    {
+                        Marshal.ReleaseComObject(doc);
+                        Marshal.ReleaseComObject(word);
+                    }
                 }
             }
 
@@ -306,12 +309,12 @@ namespace solbeNo
             if (args1.Length >= 4)
             {
                 //图片路径
-                string strImgPath = args1[0].Replace("/", "\\");
+                string strImgPath = args1[0].Replace('/', Path.DirectorySeparatorChar);
                 //文件输出pdf路径
                 string strOutPath = args1[1];
-                strOutPath = strOutPath.Replace("/", "\\");
+                strOutPath = strOutPath.Replace('/', Path.DirectorySeparatorChar);
                 SetAccess("Users", strOutPath); //设置文件夹读写权限
-                strOutPath = strOutPath + "\\" + args1[2];
+                strOutPath = strOutPath + Path.DirectorySeparatorChar + args1[2];
 
                 MakePdf(strImgPath, strOutPath, int.Parse(args1[3]),int.Parse(args1[4]));
                 return;
@@ -325,9 +328,9 @@ namespace solbeNo
 
             string filePath = args1[0];
             //兼容斜杆
-            filePath = filePath.Replace("/", "\\");
+            filePath = filePath.Replace('/', Path.DirectorySeparatorChar);
             string imgPath = args1[1];
-            imgPath = imgPath.Replace("/", "\\");
+            imgPath = imgPath.Replace('/', Path.DirectorySeparatorChar);
 
             SetAccess("Users", imgPath); //设置文件夹读写权限
 
@@ -374,6 +377,7 @@ namespace solbeNo
 
         private static bool SetAccess(string user, string folder)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return false;
             //FILE_ALL_ACCESS 文件的所有权限
             FileSystemAccessRule fsa = new FileSystemAccessRule(user, FileSystemRights.FullControl, InheritanceFlags.None,
                 PropagationFlags.NoPropagateInherit, AccessControlType.Allow);

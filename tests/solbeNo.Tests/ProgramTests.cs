@@ -44,13 +44,13 @@ namespace solbeNo.Tests
             return Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
         }
 
-        static void WriteZip(string path, string partName, string xml)
+        // Writes a zip of the parts given as name, XML, name, XML…
+        static void WriteZip(string path, params string[] parts)
         {
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            using (StreamWriter writer = new StreamWriter(zip.CreateEntry(partName).Open()))
-            {
-                writer.Write(xml);
-            }
+                for (int i = 0; i < parts.Length; i += 2)
+                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry(parts[i]).Open()))
+                        writer.Write(parts[i + 1]);
         }
 
         static bool HasDarkPixels(Bitmap image)
@@ -96,12 +96,10 @@ namespace solbeNo.Tests
         public void PowerPointFileGivesAnImageOfEachSlideAtTheScreenSize()
         {
             string pptx = Path.Combine(folder, "deck.pptx");
-            using (ZipArchive zip = ZipFile.Open(pptx, ZipArchiveMode.Create))
-                foreach (int number in new[] { 1, 2 })
-                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry("ppt/slides/slide" + number + ".xml").Open()))
-                        writer.Write("<p:sld xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\" "
-                            + "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"><p:cSld><p:spTree><p:sp><p:txBody>"
-                            + "<a:p><a:r><a:t>Slide " + number + "</a:t></a:r></a:p></p:txBody></p:sp></p:spTree></p:cSld></p:sld>");
+            WriteZip(pptx, new[] { 1, 2 }.SelectMany(number => new[] { "ppt/slides/slide" + number + ".xml",
+                "<p:sld xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\" "
+                + "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"><p:cSld><p:spTree><p:sp><p:txBody>"
+                + "<a:p><a:r><a:t>Slide " + number + "</a:t></a:r></a:p></p:txBody></p:sp></p:spTree></p:cSld></p:sld>" }).ToArray());
             string output = Run(pptx, Folder("out"));
 
             Assert.Contains("current convert pages 2", output);

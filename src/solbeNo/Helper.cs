@@ -77,8 +77,8 @@ namespace solbeNo
             // clipboard.
             IntPtr hData = GetClipboardData(CF_ENHMETAFILE);
             // Create a new .NET Framework Metafile instance 
-            // based on the Windows metafile handle.
-            TheMetafile = new Metafile(hData, true);
+            // based on a copy of the Windows metafile handle, which the clipboard still owns.
+            TheMetafile = new Metafile(CopyEnhMetaFile(hData, new IntPtr(0)), true);
           }
         }
         finally

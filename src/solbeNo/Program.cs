@@ -205,8 +205,8 @@ namespace solbeNo
 
                                             }
 
-                                            ////Set image name formate: oldName+index.jpg
-                                            string newImgPath = Path.ChangeExtension(imgePath + tempCount, "jpg");
+                                            ////Set image name formate: index.jpg in the output folder
+                                            string newImgPath = Path.Combine(imgePath, string.Format("{0}.jpg", tempCount));
                                             newImg.Save(newImgPath, ImageFormat.Jpeg);
 
                                             Console.WriteLine("current convert index {0}", tempCount);
@@ -235,15 +235,17 @@ namespace solbeNo
             }
             finally
             {
-                if (doc != null && word != null)
+                if (word != null)
                 {
                     object SaveChanges = Word.WdSaveOptions.wdDoNotSaveChanges;
-                    ((Word._Document)doc).Close(ref SaveChanges, ref missing, ref missing);
+                    if (doc != null)
+                        ((Word._Document)doc).Close(ref SaveChanges, ref missing, ref missing);
                     ((Word._Application)word).Quit(ref SaveChanges, ref missing, ref missing);
 
                     if (Marshal.IsComObject(word))
                     {
-                        Marshal.ReleaseComObject(doc);
+                        if (doc != null)
+                            Marshal.ReleaseComObject(doc);
                         Marshal.ReleaseComObject(word);
                     }
                 }
@@ -306,7 +308,7 @@ namespace solbeNo
 
         static void Main(string[] args1)
         {
-            if (args1.Length >= 4)
+            if (args1.Length >= 5)
             {
                 //图片路径
                 string strImgPath = args1[0].Replace('/', Path.DirectorySeparatorChar);
@@ -365,6 +367,7 @@ namespace solbeNo
             else
             {
                 Console.WriteLine("File is not support !");
+                bRes = false;
             }
 
 

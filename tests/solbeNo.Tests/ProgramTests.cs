@@ -66,8 +66,11 @@ namespace solbeNo.Tests
         public void MainReportsWrongStartUnsupportedAndMissingFiles()
         {
             Assert.Contains("Start parameter exception", Run("onlyone"));
+            Assert.Contains("convert-result fail reason:", Run(folder, folder, "book.pdf", "1280"));
 
-            Assert.Contains("File is not support !", Run(Path.Combine(folder, "notes.txt"), folder));
+            string unsupported = Run(Path.Combine(folder, "notes.txt"), folder);
+            Assert.Contains("File is not support !", unsupported);
+            Assert.Contains("convert-result fail reason:", unsupported);
 
             string output = Run(Path.Combine(folder, "missing.docx"), folder);
             int notExist = output.IndexOf("File is not exist !");
@@ -83,7 +86,7 @@ namespace solbeNo.Tests
                 "<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>"
                 + "<w:p><w:r><w:t>First page</w:t></w:r></w:p>"
                 + "<w:p><w:r><w:br w:type=\"page\"/><w:t>Second page</w:t></w:r></w:p></w:body></w:document>");
-            string output = Run(docx, Folder("out") + "/");
+            string output = Run(docx, Folder("out"));
 
             Assert.Contains("current convert pages 2", output);
             Assert.Contains("convert success|fail_page_count=0", output);

@@ -45,10 +45,10 @@ namespace solbeNo
             Console.WriteLine("current convert pages {0}", pdfDocument.Pages.Count);
             for (int pageCount = 1; pageCount <= pdfDocument.Pages.Count; pageCount++)
             {
-                string strOute = Path.Combine(imageOutputPath, string.Format("{0}.jpg", pageCount));
+                string strOutPath = Path.Combine(imageOutputPath, string.Format("{0}.jpg", pageCount));
 
                 // Prepare stream for saving image
-                FileStream imageStream = new FileStream(strOute, FileMode.OpenOrCreate);
+                FileStream imageStream = new FileStream(strOutPath, FileMode.OpenOrCreate);
                 // Convert a particular page and save the image to stream
                 try
                 {
@@ -64,7 +64,7 @@ namespace solbeNo
                 catch (Exception ex)
                 {
                     imageStream.Close();
-                    File.Delete(strOute);
+                    File.Delete(strOutPath);
                     nFailCount++;
                     Console.WriteLine("current convert index {0} fail, reason:{1}", pageCount, ex.Message);
                 }
@@ -122,7 +122,7 @@ namespace solbeNo
             pdf.Save(pdfName);
         }
 
-        public static string get_uft8(string unicodeString)
+        public static string get_utf8(string unicodeString)
         {
             Byte[] encodedBytes = Encoding.Default.GetBytes(unicodeString);
             Byte[] utf8Bytes = Encoding.Convert(Encoding.Default, Encoding.UTF8, encodedBytes);
@@ -132,7 +132,7 @@ namespace solbeNo
 
 
 
-        public static bool DocToImage(ref string filePath, ref string imgePath, ref int nFailCount, bool bType)
+        public static bool DocToImage(ref string filePath, ref string imagePath, ref int nFailCount, bool bType)
         {
             Word._Application word = null;
             Word._Document doc = null;
@@ -161,10 +161,10 @@ namespace solbeNo
                 Console.WriteLine("current convert pages {0}", pages);
 
                 int nErrorCount = 0;
-                foreach (Word.Window windows in doc.Windows)
+                foreach (Word.Window window in doc.Windows)
                 {
                     {
-                        foreach (Word.Pane pane in windows.Panes)
+                        foreach (Word.Pane pane in window.Panes)
                         {
                             int tempCount = 1;
                             while (tempCount <= pane.Pages.Count)
@@ -206,7 +206,7 @@ namespace solbeNo
                                             }
 
                                             ////Set image name formate: index.jpg in the output folder
-                                            string newImgPath = Path.Combine(imgePath, string.Format("{0}.jpg", tempCount));
+                                            string newImgPath = Path.Combine(imagePath, string.Format("{0}.jpg", tempCount));
                                             newImg.Save(newImgPath, ImageFormat.Jpeg);
 
                                             Console.WriteLine("current convert index {0}", tempCount);
@@ -254,7 +254,7 @@ namespace solbeNo
             return bRes;
         }
 
-        public static bool pptToImage(ref string filePath, ref string imgePath, ref int nFailCount, bool bType)
+        public static bool pptToImage(ref string filePath, ref string imagePath, ref int nFailCount, bool bType)
         {
             PowerPoint.Application pptApplication = null;
             PowerPoint.Presentation presentation = null;
@@ -274,7 +274,7 @@ namespace solbeNo
                     slidecount++;
                     try
                     {
-                        slide.Export(Path.Combine(imgePath, string.Format("{0}.jpg", slidecount)), "jpg"
+                        slide.Export(Path.Combine(imagePath, string.Format("{0}.jpg", slidecount)), "jpg"
                                             , System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width,
                                               System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height);
 
@@ -306,32 +306,32 @@ namespace solbeNo
             return bRes;
         }
 
-        static void Main(string[] args1)
+        static void Main(string[] args)
         {
-            if (args1.Length >= 5)
+            if (args.Length >= 5)
             {
                 //图片路径
-                string strImgPath = args1[0].Replace('/', Path.DirectorySeparatorChar);
+                string strImgPath = args[0].Replace('/', Path.DirectorySeparatorChar);
                 //文件输出pdf路径
-                string strOutPath = args1[1];
+                string strOutPath = args[1];
                 strOutPath = strOutPath.Replace('/', Path.DirectorySeparatorChar);
                 SetAccess("Users", strOutPath); //设置文件夹读写权限
-                strOutPath = strOutPath + Path.DirectorySeparatorChar + args1[2];
+                strOutPath = strOutPath + Path.DirectorySeparatorChar + args[2];
 
-                MakePdf(strImgPath, strOutPath, int.Parse(args1[3]),int.Parse(args1[4]));
+                MakePdf(strImgPath, strOutPath, int.Parse(args[3]),int.Parse(args[4]));
                 return;
             }
 
-            if (args1.Length < 2)
+            if (args.Length < 2)
             {
                 Console.WriteLine("Start parameter exception");
                 return;
             }
 
-            string filePath = args1[0];
+            string filePath = args[0];
             //兼容斜杆
             filePath = filePath.Replace('/', Path.DirectorySeparatorChar);
-            string imgPath = args1[1];
+            string imgPath = args[1];
             imgPath = imgPath.Replace('/', Path.DirectorySeparatorChar);
 
             SetAccess("Users", imgPath); //设置文件夹读写权限
@@ -347,8 +347,8 @@ namespace solbeNo
                 Console.WriteLine("File is not exist !");
             }
             ////////////////////////Check complete////////////////////////////////
-            string[] spliteName = filePath.Split('.');
-            string fileType = spliteName[spliteName.Length - 1];
+            string[] splitName = filePath.Split('.');
+            string fileType = splitName[splitName.Length - 1];
             bool bRes = true;
             int nFailCount = 0;
 
@@ -374,7 +374,7 @@ namespace solbeNo
             if (bRes)
                 Console.WriteLine("convert success|fail_page_count={0}", nFailCount);
             else
-                Console.WriteLine(get_uft8("convert-result fail reason:" + m_strErrorInfo));
+                Console.WriteLine(get_utf8("convert-result fail reason:" + m_strErrorInfo));
 
         }
 

@@ -42,10 +42,10 @@ namespace solbeNo
             bool bResult = false;
             IntPtr hEMF, hEMF2;
             hEMF = mf.GetHenhmetafile();
-            if (!hEMF.Equals(new IntPtr(0)))
+            if (!hEMF.Equals(IntPtr.Zero))
             {
-                hEMF2 = CopyEnhMetaFile(hEMF, new IntPtr(0));
-                if (!hEMF2.Equals(new IntPtr(0)))
+                hEMF2 = CopyEnhMetaFile(hEMF, IntPtr.Zero);
+                if (!hEMF2.Equals(IntPtr.Zero))
                 {
                     if (OpenClipboard(hWnd))
                     {
@@ -78,7 +78,7 @@ namespace solbeNo
             IntPtr hData = GetClipboardData(CF_ENHMETAFILE);
             // Create a new .NET Framework Metafile instance 
             // based on a copy of the Windows metafile handle, which the clipboard still owns.
-            TheMetafile = new Metafile(CopyEnhMetaFile(hData, new IntPtr(0)), true);
+            TheMetafile = new Metafile(CopyEnhMetaFile(hData, IntPtr.Zero), true);
           }
         }
         finally

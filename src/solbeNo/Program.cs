@@ -94,10 +94,8 @@ namespace solbeNo
 
             foreach (FileInfo file in TheFolder.GetFiles())
             {
-                string strName = file.Name;
-                string strPath = file.FullName;
                 Aspose.Pdf.Page page = pdf.Pages.Add();
-                FileStream imageStream = new FileStream(strPath, FileMode.Open);
+                FileStream imageStream = new FileStream(file.FullName, FileMode.Open);
                 page.Resources.Images.Add(imageStream);
 
                 page.Contents.Add(new Aspose.Pdf.Operator.GSave());
@@ -126,8 +124,7 @@ namespace solbeNo
         {
             Byte[] encodedBytes = Encoding.Default.GetBytes(unicodeString);
             Byte[] utf8Bytes = Encoding.Convert(Encoding.Default, Encoding.UTF8, encodedBytes);
-            String decodedString = Encoding.Default.GetString(utf8Bytes);
-            return decodedString;
+            return Encoding.Default.GetString(utf8Bytes);
         }
 
 
@@ -145,11 +142,11 @@ namespace solbeNo
             try
             {
                 word = new Word.ApplicationClass();
-                ((Word._Application)(word)).Visible = false;
+                word.Visible = false;
 
                 object isVisible = false;
                 object fileName = filePath;
-                doc = ((Word._Application)word).Documents.Open(ref fileName, ref missing,
+                doc = word.Documents.Open(ref fileName, ref missing,
                     ref isVisible, ref missing, ref missing,
                     ref missing, ref missing, ref missing,
                     ref missing, ref missing, ref missing,
@@ -239,8 +236,8 @@ namespace solbeNo
                 {
                     object SaveChanges = Word.WdSaveOptions.wdDoNotSaveChanges;
                     if (doc != null)
-                        ((Word._Document)doc).Close(ref SaveChanges, ref missing, ref missing);
-                    ((Word._Application)word).Quit(ref SaveChanges, ref missing, ref missing);
+                        doc.Close(ref SaveChanges, ref missing, ref missing);
+                    word.Quit(ref SaveChanges, ref missing, ref missing);
 
                     if (Marshal.IsComObject(word))
                     {
